@@ -189,13 +189,13 @@ namespace AppServer
 			try
 			{
 				if (op != "ProgramLogin" && !sesion.Logueado)
-					throw new TargetInvocationException(new InvalidOperationException("Session not logged in: call ProgramLogin first"));
+					throw new InvalidOperationException("Session not logged in: call ProgramLogin first");
 				object resultado = metodo.Invoke(sesion, args);
 				respuesta = Message.CreateMessage(pedido.Version, metodo.GetCustomAttribute<OperationContractAttribute>().ReplyAction, new Cuerpo(op, parametros, metodo.ReturnType, resultado, args));
 			}
-			catch (TargetInvocationException e)
+			catch (Exception e)
 			{
-				respuesta = Message.CreateMessage(pedido.Version, FaultCode.CreateSenderFaultCode(new FaultCode("Error", Ns)), e.InnerException.Message, "http://www.w3.org/2005/08/addressing/soap/fault");
+				respuesta = Message.CreateMessage(pedido.Version, FaultCode.CreateSenderFaultCode(new FaultCode("Error", Ns)), (e.InnerException ?? e).Message, "http://www.w3.org/2005/08/addressing/soap/fault");
 			}
 			respuesta.Headers.RelatesTo = pedido.Headers.MessageId;
 			return respuesta;

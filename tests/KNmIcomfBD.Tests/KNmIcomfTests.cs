@@ -22,14 +22,21 @@ namespace KNmIcomfBD.Tests
 			Servidor.Stop();
 		}
 
-		/// <summary>A KNmIcomf joined to the stand-in and logged in, as the COM client uses it.</summary>
-		public KNmIcomf Conectar(string clave = "secreto")
+		/// <summary>A KNmIcomf joined to the stand-in, as the COM client creates it.</summary>
+		public KNmIcomf Nuevo()
 		{
 			KNmIcomf kn = new KNmIcomf();
 			kn.Set_Appserver("127.0.0.1", Servidor.Port.ToString());
+			return kn;
+		}
+
+		/// <summary>A KNmIcomf joined to the stand-in and logged in.</summary>
+		public KNmIcomf Conectar()
+		{
+			KNmIcomf kn = Nuevo();
 			object datos;
 			string error;
-			Assert.Equal(0, kn.ProgramLogin(new object[] { "ana", clave }, out datos, out error));
+			Assert.Equal(0, kn.ProgramLogin(new object[] { "ana", "secreto" }, out datos, out error));
 			return kn;
 		}
 	}
@@ -46,8 +53,7 @@ namespace KNmIcomfBD.Tests
 		[Fact]
 		public void LoginDevuelveLosDatosDelServidor()
 		{
-			KNmIcomf kn = new KNmIcomf();
-			kn.Set_Appserver("127.0.0.1", f.Servidor.Port.ToString());
+			KNmIcomf kn = f.Nuevo();
 			object datos;
 			string error;
 			Assert.Equal(0, kn.ProgramLogin(new object[] { "ana", "secreto" }, out datos, out error));
@@ -59,8 +65,7 @@ namespace KNmIcomfBD.Tests
 		[Fact]
 		public void LoginRechazadoDevuelveUnoYSinServidorCero()
 		{
-			KNmIcomf kn = new KNmIcomf();
-			kn.Set_Appserver("127.0.0.1", f.Servidor.Port.ToString());
+			KNmIcomf kn = f.Nuevo();
 			object datos;
 			string error;
 			Assert.Equal(1, kn.ProgramLogin(new object[] { "ana", "" }, out datos, out error));
@@ -79,8 +84,7 @@ namespace KNmIcomfBD.Tests
 		[Fact]
 		public void UnaLlamadaSinLoginEsUnErrorCOM()
 		{
-			KNmIcomf kn = new KNmIcomf();
-			kn.Set_Appserver("127.0.0.1", f.Servidor.Port.ToString());
+			KNmIcomf kn = f.Nuevo();
 			Assert.Contains("not logged in", Assert.Throws<COMException>(() => kn.GenerarRMT(new object[] { 1 })).Message);
 		}
 
