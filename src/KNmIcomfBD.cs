@@ -92,11 +92,8 @@ namespace KNmIcomfBD
 			}
 			catch (System.TimeoutException tout_ex)
 			{
-                InicializaServer();
-                object r = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-				if (r == null)
-					return DBNull.Value;
-			    return r;
+				// The server may already have applied the delta, so a timeout is not retried.
+				throw new COMException(tout_ex.GetType().FullName + Message);
 			}
 			catch (Exception ex)
 			{
@@ -307,6 +304,9 @@ namespace KNmIcomfBD
 		#region IKactus miembros
 		public void Set_Appserver(String valueA, String valueB)
 		{
+			// The channel being replaced, often a faulted one after a dropped connection, is released.
+			if (com != null)
+				((System.ServiceModel.IClientChannel)com).Abort();
 			g_valueA = valueA;
 			g_valueB = valueB;
 			// The address values are kept so that InicializaServer can rebuild the same channel
@@ -545,12 +545,8 @@ namespace KNmIcomfBD
 			}
 			catch (System.TimeoutException tior_ex)
 			{
-                InicializaServer();
-                object[] tmp = (object[])pDataIN;
-                object[] tmp1;
-                int r = com.EjecutarSQL(tmp, out tmp1, out pStError);
-                pDataOUT = tmp1;
-                return r;
+				// The server may already be running the statement, so a timeout is not retried.
+				throw new COMException(tior_ex.GetType().FullName + "  " + Message);
 			}
 			catch (Exception ex)
 			{

@@ -1,7 +1,9 @@
 using System;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Runtime.InteropServices;
+using System.ServiceModel;
 using AppServer;
 using KNmIcomfBD;
 using Xunit;
@@ -38,6 +40,12 @@ namespace KNmIcomfBD.Tests
 			string error;
 			Assert.Equal(0, kn.ProgramLogin(new object[] { "ana", "secreto" }, out datos, out error));
 			return kn;
+		}
+
+		/// <summary>Gives the channel of kn a timeout that no reply can meet, as a slow server would.</summary>
+		public static void SinTiempo(KNmIcomf kn)
+		{
+			((IContextChannel)typeof(KNmIcomf).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(kn)).OperationTimeout = TimeSpan.FromTicks(1);
 		}
 	}
 
@@ -150,6 +158,11 @@ namespace KNmIcomfBD.Tests
 			Assert.Equal(1, f.Conectar().EjecutarSQL(new object[] { "select 1" }, out datos, out error));
 			Assert.Equal(new object[] { "select 1" }, datos);
 			Assert.Equal("", error);
+
+			// A timed-out statement may already run on the server, so it is not sent again.
+			KNmIcomf kn = f.Conectar();
+			ServidorFixture.SinTiempo(kn);
+			Assert.StartsWith("System.TimeoutException", Assert.Throws<COMException>(() => kn.EjecutarSQL(new object[] { "insert" }, out datos, out error)).Message);
 		}
 
 		[Fact]
@@ -184,6 +197,10 @@ namespace KNmIcomfBD.Tests
 			Assert.Equal(1, registros);
 			Assert.Equal("", parametros);
 			Assert.Contains("clientes", ((string)kn.AS_GetProviderNames()).Split(','));
+
+			// A timed-out delta may already be applied on the server, so it is not sent again.
+			ServidorFixture.SinTiempo(kn);
+			Assert.StartsWith("System.TimeoutException", Assert.Throws<COMException>(() => kn.AS_ApplyUpdates("clientes", new object[] { 2 }, 0, out errores, ref owner)).Message);
 		}
 
 		[Fact]
