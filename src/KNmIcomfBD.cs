@@ -169,8 +169,7 @@ namespace KNmIcomfBD
 			}
 			try
 			{
-				object r = com.AS_DataRequest(ProviderName, tmp);
-				return r;
+				return com.AS_DataRequest(ProviderName, tmp);
 			}
 			catch (System.ServiceModel.FaultException soap_ex)
 			{
@@ -179,8 +178,7 @@ namespace KNmIcomfBD
 			catch (System.ServiceModel.CommunicationException ce)
 			{
 				InicializaServer();
-				object r = com.AS_DataRequest(ProviderName, tmp);
-				return r;
+				return com.AS_DataRequest(ProviderName, tmp);
 			}
 			catch (System.TimeoutException tior_ex)
 			{
@@ -198,8 +196,7 @@ namespace KNmIcomfBD
 		{
 			try
 			{
-				object r = com.AS_GetProviderNames();
-				return r;
+				return com.AS_GetProviderNames();
 			}
 			catch (System.ServiceModel.FaultException soap_ex)
 			{
@@ -208,8 +205,7 @@ namespace KNmIcomfBD
 			catch (System.ServiceModel.CommunicationException ce)
 			{
                 InicializaServer();
-                object r = com.AS_GetProviderNames();
-				return r;
+                return com.AS_GetProviderNames();
 			}
 			catch (System.TimeoutException tior_ex)
 			{
@@ -225,8 +221,7 @@ namespace KNmIcomfBD
 		{
 			try
 			{
-				object r = com.AS_GetParams(ProviderName, ref OwnerData);
-				return r;
+				return com.AS_GetParams(ProviderName, ref OwnerData);
 			}
 			catch (System.ServiceModel.FaultException soap_ex)
 			{
@@ -235,8 +230,7 @@ namespace KNmIcomfBD
 			catch (System.ServiceModel.CommunicationException ce)
 			{
                 InicializaServer();
-                object r = com.AS_GetParams(ProviderName, ref OwnerData);
-				return r;
+                return com.AS_GetParams(ProviderName, ref OwnerData);
 			}
 			catch (System.TimeoutException tior_ex)
 			{
@@ -252,8 +246,7 @@ namespace KNmIcomfBD
 		{
 			try
 			{
-				object r = com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
-				return r;
+				return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
 			}
 			catch (System.ServiceModel.FaultException soap_ex)
 			{
@@ -262,8 +255,7 @@ namespace KNmIcomfBD
 			catch (System.ServiceModel.CommunicationException ce)
 			{
                 InicializaServer();
-                object r = com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
-				return r;
+                return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
 			}
 			catch (System.TimeoutException tior_ex)
 			{
@@ -335,13 +327,13 @@ namespace KNmIcomfBD
 			{
 				// A communication failure during login is reported through the return value, not
 				// as an exception. The caller gets 0, a data value of 0 and the exception message.
-				p_data_out = (object)0;
+				p_data_out = 0;
 				p_txtError = ex.Message;
 				return 0;
 			}
 			catch (System.TimeoutException ex)
 			{
-				p_data_out = (object)0;
+				p_data_out = 0;
 				p_txtError = ex.Message;
 				return 0;
 			}
@@ -395,8 +387,7 @@ namespace KNmIcomfBD
 		{
 			try
 			{
-				DateTime r = com.BuscarFechaServidor();
-				return r;
+				return com.BuscarFechaServidor();
 			}
 			catch (System.ServiceModel.FaultException soap_ex)
 			{
@@ -472,8 +463,7 @@ namespace KNmIcomfBD
 			try
 			{
 				object[] tmp = (object[])pDataIN;
-				int r = com.GenerarRMT(tmp);
-				return r;
+				return com.GenerarRMT(tmp);
 			}
 			catch (System.ServiceModel.FaultException soap_ex)
 			{
@@ -572,13 +562,13 @@ namespace KNmIcomfBD
 			{
 				// Procesar does not retry. Communication failures and timeouts return 0, with the
 				// message in pStError and a data value of 0, so the caller must check pStError.
-				pDataOut = (object)0;
+				pDataOut = 0;
 				pStError = ce.Message;
 				return 0;
 			}
 			catch (System.TimeoutException tior_ex)
 			{
-				pDataOut = (object)0;
+				pDataOut = 0;
 				pStError = tior_ex.Message;
 				return 0;
 			}
