@@ -78,7 +78,7 @@ namespace KNmIcomfBD
 			{
 				throw new COMException(soap_ex.Message);
 			}
-			catch (System.ServiceModel.CommunicationException ce)
+			catch (System.ServiceModel.CommunicationException)
 			{
                 // FaultException derives from CommunicationException, so its catch must stay above
                 // this one, or server-side faults would trigger a reconnect. The call is retried
@@ -134,14 +134,14 @@ namespace KNmIcomfBD
 			{
 				throw new COMException(soap_ex.Message);
 			}
-			catch (System.ServiceModel.CommunicationException ce)
+			catch (System.ServiceModel.CommunicationException)
 			{
 				InicializaServer();
                 object r = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref tmp, ref OwnerData);
                 Params = "";
                 return r;
 			}
-			catch (System.TimeoutException tior_ex)
+			catch (System.TimeoutException)
 			{
 				InicializaServer();
                 object r = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref tmp, ref OwnerData);
@@ -175,7 +175,7 @@ namespace KNmIcomfBD
 			{
 				throw new COMException(soap_ex.Message);
 			}
-			catch (System.ServiceModel.CommunicationException ce)
+			catch (System.ServiceModel.CommunicationException)
 			{
 				InicializaServer();
 				return com.AS_DataRequest(ProviderName, tmp);
@@ -202,7 +202,7 @@ namespace KNmIcomfBD
 			{
 				throw new COMException(soap_ex.Message);
 			}
-			catch (System.ServiceModel.CommunicationException ce)
+			catch (System.ServiceModel.CommunicationException)
 			{
                 InicializaServer();
                 return com.AS_GetProviderNames();
@@ -227,7 +227,7 @@ namespace KNmIcomfBD
 			{
 				throw new COMException(soap_ex.Message);
 			}
-			catch (System.ServiceModel.CommunicationException ce)
+			catch (System.ServiceModel.CommunicationException)
 			{
                 InicializaServer();
                 return com.AS_GetParams(ProviderName, ref OwnerData);
@@ -252,7 +252,7 @@ namespace KNmIcomfBD
 			{
 				throw new COMException(soap_ex.Message);
 			}
-			catch (System.ServiceModel.CommunicationException ce)
+			catch (System.ServiceModel.CommunicationException)
 			{
                 InicializaServer();
                 return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
@@ -522,7 +522,7 @@ namespace KNmIcomfBD
 			{
 				throw new COMException(soap_ex.Message);
 			}
-			catch (System.ServiceModel.CommunicationException ce)
+			catch (System.ServiceModel.CommunicationException)
 			{
                 // EjecutarSQL is replayed after a reconnect. If the first attempt reached the
                 // server before the connection dropped, the statement can run twice.
@@ -592,7 +592,7 @@ namespace KNmIcomfBD
             {
                 throw new COMException(soap_ex.Message);
             }
-            catch (System.ServiceModel.CommunicationException ce)
+            catch (System.ServiceModel.CommunicationException)
             {
                 // Progreso is retried once after a re-login, the same way as EjecutarSQL.
                 InicializaServer();
@@ -602,7 +602,7 @@ namespace KNmIcomfBD
                 pDataOut = tmp1;
                 return r;
             }
-            catch (System.TimeoutException tior_ex)
+            catch (System.TimeoutException)
             {
                 InicializaServer();
                 object[] tmp = (object[])pDataIn;
