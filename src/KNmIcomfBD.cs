@@ -1,9 +1,7 @@
 using System;
-using System.Resources;
 using KactusDiscovery;
 using KNmIcomfBD.ServiceReference;
 using System.Runtime.InteropServices;
-using System.Security.Cryptography;
 
 namespace KNmIcomfBD
 {
